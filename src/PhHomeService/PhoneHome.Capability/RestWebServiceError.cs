@@ -1,11 +1,11 @@
 namespace PhoneHomeCapability
 {
-    using Dell.Services.PHome.Objects.Persistable;
+    using Torritix.Services.PHome.Objects.Persistable;
     using System;
     using System.Collections.Generic;
     using System.IO;
     using System.Xml;
-    using Dell.Services.PHome.Common;
+    using Torritix.Services.PHome.Common;
 
     /// <summary>
     /// Request Initiator

@@ -1,21 +1,21 @@
 namespace PhoneHomeCapability
 {
-    using Dell.Services.PHome.Objects;
-    using Dell.Services.PHome.Objects.Persistable;
-    using Dell.Services.PHome.Common;
-    using Dell.Services.Ph.Ome.Persistence;
-    using Dell.Services.Ph.Ome.Persistence.Classes;
-    using Dell.Services.PHome.EDellAPIManager;
+    using Torritix.Services.PHome.Objects;
+    using Torritix.Services.PHome.Objects.Persistable;
+    using Torritix.Services.PHome.Common;
+    using Torritix.Services.Ph.Ome.Persistence;
+    using Torritix.Services.Ph.Ome.Persistence.Classes;
+    using Torritix.Services.PHome.ETorritixAPIManager;
     using System;
     using System.Net;
     using System.Configuration;
     using System.Collections.Generic;
     using System.Threading;
-    using Dell.Services.Ph.Ome.ConnectorManager;
+    using Torritix.Services.Ph.Ome.ConnectorManager;
     using System.Net.Sockets;
     using System.Text;
-    using Dell.Services.PHome.SharedLibrary;
-    using Dell.Services.PHome.Setting;
+    using Torritix.Services.PHome.SharedLibrary;
+    using Torritix.Services.PHome.Setting;
     using System.Globalization;
 
     /// <summary>

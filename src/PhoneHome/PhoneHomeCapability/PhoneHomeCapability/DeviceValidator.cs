@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Torritix.Services.Ph.Ome.ConnectorManager;
 using Torritix.Services.Ph.Ome.Persistence;
-using Torritix.Services.PHome.Globalization ;
-using Torritix.Services.PHome.Log;
 using Torritix.Services.PHome.Objects.Persistable;
 using Torritix.Services.PHome.Objects;
 using Torritix.Services.PHome.Setting;

@@ -1,7 +1,7 @@
 namespace PhoneHomeCapability.DataContracts
 {
     using System.Runtime.Serialization;
-    using Dell.Services.PHome.Setting;
+    using Torritix.Services.PHome.Setting;
 
     /// <summary>
     /// Progress Detail

@@ -1,0 +1,66 @@
+// Stand-in for an SMTP server: greets with 220, answers HELO and EHLO with 250 and QUIT with 221.
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+
+namespace PhoneHomeStubs
+{
+    public sealed class SmtpServer : IDisposable
+    {
+        private readonly TcpListener listener;
+
+        public SmtpServer(int port)
+        {
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            Task.Run(Serve);
+        }
+
+        private async Task Serve()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try
+                {
+                    client = await listener.AcceptTcpClientAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+
+                _ = Task.Run(() => Talk(client));
+            }
+        }
+
+        private static void Talk(TcpClient client)
+        {
+            using (client)
+            using (StreamReader reader = new StreamReader(client.GetStream()))
+            using (StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
+            {
+                writer.WriteLine("220 stand-in SMTP ready");
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    string command = line.Length >= 4 ? line.Substring(0, 4).ToUpperInvariant() : line;
+                    if (command == "QUIT")
+                    {
+                        writer.WriteLine("221 bye");
+                        return;
+                    }
+
+                    writer.WriteLine(command == "HELO" || command == "EHLO" ? "250 hello " + line.Substring(4).Trim() : "502 not implemented");
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+        }
+    }
+}
