@@ -1,4 +1,4 @@
-// Stand-in for an SMTP server: greets with 220, answers HELO and EHLO with 250 and QUIT with 221.
+// Stand-in for an SMTP server: greets with 220, answers HELO with 250.
 using System;
 using System.IO;
 using System.Net;
@@ -46,14 +46,7 @@ namespace PhoneHomeStubs
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    string command = line.Length >= 4 ? line.Substring(0, 4).ToUpperInvariant() : line;
-                    if (command == "QUIT")
-                    {
-                        writer.WriteLine("221 bye");
-                        return;
-                    }
-
-                    writer.WriteLine(command == "HELO" || command == "EHLO" ? "250 hello " + line.Substring(4).Trim() : "502 not implemented");
+                    writer.WriteLine(line.StartsWith("HELO ", StringComparison.OrdinalIgnoreCase) ? "250 hello " + line.Substring(5).Trim() : "502 not implemented");
                 }
             }
         }
