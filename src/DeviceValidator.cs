@@ -42,7 +42,7 @@ namespace PhoneHomeCapability
         {
             IList<Asset> assetsForDeviceModel = pm.GetAssetsForDeviceModel(credential.CredentialType.ToString());
 
-            var devices = new System.Collections.Generic.List<DeviceValidationProperty>();
+            var devices = new List<DeviceValidationProperty>();
             foreach (Asset device in assetsForDeviceModel)
             {
                 if (!string.IsNullOrEmpty(device.AssetOverview.ServiceTag))
@@ -77,7 +77,7 @@ namespace PhoneHomeCapability
              }
 
              var device = pm.GetAssetForServiceTag(serviceTag);
-             var devices = new System.Collections.Generic.List<DeviceValidationProperty>();
+             var devices = new List<DeviceValidationProperty>();
             DeviceValidationProperty devicePair = new DeviceValidationProperty()
             {
                  DeviceId = device.AssetOverview.DeviceId,
@@ -103,7 +103,7 @@ namespace PhoneHomeCapability
          /// <param name="assets"></param>
          public void ValidateNewAddedDevices(List<Asset> assets)
          {
-             var devices = new System.Collections.Generic.List<DeviceValidationProperty>();
+             var devices = new List<DeviceValidationProperty>();
              foreach (Asset device in assets)
              {
                  if (!string.IsNullOrEmpty(device.AssetOverview.ServiceTag))

@@ -187,7 +187,7 @@ namespace PhoneHomeCapability
                 try
                 {
                     HttpWebResponse res = (HttpWebResponse)ex.Response;
-                    if (res != null && (int)res.StatusCode < 500)
+                    if (res != null && res.StatusCode < HttpStatusCode.InternalServerError)
                     {
                         result = new ConnectivityResult
                         {
@@ -392,8 +392,7 @@ namespace PhoneHomeCapability
 
         public void ValidateSystemCredentials()
         {
-            ConnectivityResult result = null;
-            result = new ConnectivityResult
+            ConnectivityResult result = new ConnectivityResult
             {
                 Status = "In Progress",
                 TestRunDateTime = DateTime.Now.ToString()
@@ -477,7 +476,7 @@ namespace PhoneHomeCapability
         #region Private Methods
         private static void SendData(Socket socket, string data)
         {
-            byte[] msg = System.Text.Encoding.ASCII.GetBytes(data);
+            byte[] msg = Encoding.ASCII.GetBytes(data);
             socket.Send(msg, 0, msg.Length, SocketFlags.None);
         }
 
